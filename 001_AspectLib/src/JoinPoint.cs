@@ -10,6 +10,12 @@ namespace AspectLib
         MethodInfo thisMethod;
         public string Name;
 
+        public JoinPoint(MethodBase method)
+        {
+            thisMethod = method as MethodInfo;
+            Name = method.Name;
+        }
+
         public MethodInfo GetCurrentMethod() => thisMethod;
 
         public object GetCurrentObject() => this;

@@ -314,7 +314,7 @@ namespace AopDotNetAddIn
         /// <param name="customParams"></param>
         /// <param name="retval"></param>
         public void Execute(Object application,
-                            int hwndOwner,
+                            IntPtr hwndOwner,
                             ref Object[] contextParams,
                             ref Object[] customParams,
                             ref wizardResult retval)
