@@ -88,16 +88,16 @@ namespace AopHost
                 : CSharpCompilation.Create(Project.Name, sources, references, new CSharpCompilationOptions(OutputKind.ConsoleApplication));
 
             MemoryStream assembly = new MemoryStream();
-            bool success = compilation.Emit(assembly).Success;
-            foreach (Diagnostic error in compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error))
+            Microsoft.CodeAnalysis.Emit.EmitResult result = compilation.Emit(assembly);
+            foreach (Diagnostic error in result.Diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error))
                 Console.WriteLine(error);
-            if (success)
+            if (result.Success)
             {
                 lastGoodBuild = assembly.ToArray();
                 Directory.CreateDirectory(Path.Combine(Project.Dir, "bin"));
                 File.WriteAllBytes(Path.Combine(Project.Dir, "bin", Project.Name + ".exe"), lastGoodBuild);
             }
-            OnBuildProjConfigDone?.Invoke(uniqueName, configuration, "Any CPU", configuration, success);
+            OnBuildProjConfigDone?.Invoke(uniqueName, configuration, "Any CPU", configuration, result.Success);
         }
 
         // Runs the last good build in this process, so that its output shows on the console.

@@ -46,8 +46,8 @@ public class AddInTests
     }
 
     [Theory]
-    [InlineData("Shop", "Shop.Get*", "Shop.Get*", "before GetPrice", "price of tea", "buying tea", "after Buy", "packing tea")]
-    [InlineData("ShopVB", "Shop.Get*", "Shop.Get*", "before GetPrice", "price of tea", "buying tea", "after Buy", "packing tea")]
+    [InlineData("Shop", "", "", "before GetPrice", "price of tea", "buying tea", "after Buy", "packing tea")]
+    [InlineData("ShopVB", "", "", "before GetPrice", "price of tea", "buying tea", "after Buy", "packing tea")]
     [InlineData("Shop", "Shop.Get*", "*", "before Main", "before GetPrice", "price of tea", "before Buy", "buying tea", "after Buy",
                 "before Pack", "packing tea")]
     [InlineData("ShopJ", "", "", "AopDotNetAddIn: AopDotNet Can't be used with this project", "Parameter name: Code Provider")]
