@@ -37,12 +37,13 @@ namespace AopHost
         }
     }
 
-    // Served as CodeElement.
+    // Served as CodeElement and CodeFunction.
     class CodeElement
     {
         public string Name { get; set; }
         public vsCMElement Kind { get; set; }
         public object Children { get; set; }
+        public bool IsShared { get; set; }
         SourceFile source;
         int[] body;
 
@@ -60,18 +61,20 @@ namespace AopHost
                     case CS.BaseNamespaceDeclarationSyntax n: element.Set(vsCMElement.vsCMElementNamespace, n.Name.ToString()); break;
                     case CS.ClassDeclarationSyntax c: element.Set(vsCMElement.vsCMElementClass, c.Identifier.Text); break;
                     case CS.MethodDeclarationSyntax m when m.Body != null:
+                        element.IsShared = m.Modifiers.ToString().Contains("static");
                         element.Set(vsCMElement.vsCMElementFunction, m.Identifier.Text, m.Body.OpenBraceToken.FullSpan.End, m.Body.CloseBraceToken.FullSpan.Start);
                         break;
                     case VB.NamespaceBlockSyntax n: element.Set(vsCMElement.vsCMElementNamespace, n.NamespaceStatement.Name.ToString()); break;
                     case VB.ClassBlockSyntax c: element.Set(vsCMElement.vsCMElementClass, c.ClassStatement.Identifier.Text); break;
                     case VB.MethodBlockSyntax m:
+                        element.IsShared = m.SubOrFunctionStatement.Modifiers.ToString().Contains("Shared");
                         element.Set(vsCMElement.vsCMElementFunction, m.SubOrFunctionStatement.Identifier.Text,
                                     m.SubOrFunctionStatement.FullSpan.End, m.EndSubOrFunctionStatement.FullSpan.Start);
                         break;
                     default: continue;
                 }
                 element.Children = Read(child, source);
-                elements.Add(StandIn.Wrap<EnvDTE.CodeElement>(element));
+                elements.Add(StandIn.Wrap<EnvDTE.CodeElement>(element, typeof(CodeFunction)));
             }
             return elements;
         }

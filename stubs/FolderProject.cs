@@ -80,8 +80,7 @@ namespace AopHost
         public object Add(string assembly)
         {
             string file = Path.Combine(Dir, Path.GetFileName(assembly.Replace('\\', '/')));
-            if (!File.Exists(file))
-                File.Copy(assembly.Replace('\\', '/'), file);
+            File.Copy(assembly.Replace('\\', '/'), file);
             return file;
         }
     }

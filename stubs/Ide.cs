@@ -28,7 +28,7 @@ namespace AopHost
 
         public object ActiveSolutionProjects => new object[] { projectInterface };
         public object Solution => this;
-        public object Projects => new object[] { projectInterface };
+        public object Projects => ActiveSolutionProjects;
         public object Events => this;
         public object BuildEvents => this;
         public object Commands => this;
@@ -100,9 +100,11 @@ namespace AopHost
             OnBuildProjConfigDone?.Invoke(uniqueName, configuration, "Any CPU", configuration, result.Success);
         }
 
-        // Runs the last good build in this process, so that its output shows on the console.
+        // Builds the sources as they are now, as Visual Studio does, then runs a good build in this process.
         public void Run()
         {
+            lastGoodBuild = null;
+            BuildProject("Debug", Project.UniqueName, true);
             if (lastGoodBuild == null)
                 return;
             MethodInfo main = Assembly.Load(lastGoodBuild).EntryPoint;

@@ -1,7 +1,6 @@
 // The host's part of the Visual Studio stand-in (not Visual Studio): loads the add-in on a project
 // folder as Visual Studio would, and prints what came back.
-//   AopHost <folder> WeaveAspects|AspectAddin    connects the add-in, then QueryStatus and Exec
-//   AopHost <folder> NewAspect <Name>            the wizard, as Add New Item runs it
+//   AopHost <folder> WeaveAspects|AspectAddin|NewAspect <Name>
 using System;
 using System.Linq;
 using System.Reflection;
@@ -17,8 +16,7 @@ namespace AopHost
     {
         static void Main(string[] args)
         {
-            // The user's part: each message box that the add-in shows is printed, then closed. A
-            // message box needs a display (xvfb-run where there is none).
+            // The user's part: each message box is printed, then closed (it needs a display: xvfb-run).
             if (Environment.GetEnvironmentVariable("DISPLAY") != null)
                 Application.Idle += delegate
                 {

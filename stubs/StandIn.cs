@@ -15,16 +15,16 @@ namespace AopHost
             this.target = target;
         }
 
-        public static T Wrap<T>(object target)
+        public static T Wrap<T>(object target, params Type[] more)
         {
-            return (T)Wrap(typeof(T), target);
+            return (T)Wrap(typeof(T), target, more);
         }
 
-        static object Wrap(Type type, object target)
+        static object Wrap(Type type, object target, params Type[] more)
         {
             if (target == null || !type.IsInterface || type.IsInstanceOfType(target))
                 return target;
-            return generator.CreateInterfaceProxyWithoutTarget(type, new StandIn(target));
+            return generator.CreateInterfaceProxyWithoutTarget(type, more, new StandIn(target));
         }
 
         // Each call goes to the stand-in's member of the same name (get_X, add_X alike), and a

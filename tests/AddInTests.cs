@@ -46,10 +46,10 @@ public class AddInTests
     }
 
     [Theory]
-    [InlineData("Shop", "", "", "before GetPrice", "price of tea", "buying tea", "after Buy", "packing tea")]
-    [InlineData("ShopVB", "", "", "before GetPrice", "price of tea", "buying tea", "after Buy", "packing tea")]
-    [InlineData("Shop", "Shop.Get*", "*", "before Main", "before GetPrice", "price of tea", "before Buy", "buying tea", "after Buy",
-                "before Pack", "packing tea")]
+    [InlineData("Shop", "", "", "before GetPrice", "price of tea", "buying tea", "after Buy of Shop.Shop")]
+    [InlineData("ShopVB", "", "", "before GetPrice", "price of tea", "buying tea", "after Buy")]
+    [InlineData("Shop", "Shop.Get*", "*", "before Main", "before GetPrice", "price of tea", "before Buy", "buying tea",
+                "after Buy of Shop.Shop")]
     [InlineData("ShopJ", "", "", "AopDotNetAddIn: AopDotNet Can't be used with this project", "Parameter name: Code Provider")]
     [InlineData("Shop", "delete", "", "AopDotNetAddIn: aspectDescriptor.xml is not found in the Project")]
     [InlineData("Shop", "\"Before\"", "\"Missing\"", "AopDotNetAddIn: Error Compiling the weaved code")]

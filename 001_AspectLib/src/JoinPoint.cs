@@ -8,17 +8,19 @@ namespace AspectLib
     public sealed class JoinPoint
     {
         MethodInfo thisMethod;
+        object thisObject;
         public string Name;
 
-        public JoinPoint(MethodBase method)
+        public JoinPoint(MethodBase method, object target)
         {
             thisMethod = method as MethodInfo;
+            thisObject = target;
             Name = method.Name;
         }
 
         public MethodInfo GetCurrentMethod() => thisMethod;
 
-        public object GetCurrentObject() => this;
+        public object GetCurrentObject() => thisObject;
 
         public void Proceed() { }
     }

@@ -5,14 +5,14 @@ namespace AopDotNetAddIn
 	public partial class Connect
 	{
 		/// <summary>
-		/// Implements IDTExtensibility2.OnConnection: keeps the host and the add-in, hooks the build-done event and registers the commands.
+		/// Keeps the host and the add-in, hooks the build-done event and registers the commands.
 		/// </summary>
 		public void OnConnection(object application, Extensibility.ext_ConnectMode connectMode, object addInInst, ref System.Array custom)
 		{
 			applicationObject = (_DTE)application;
 			addInInstance = (AddIn)addInInst;
 
-			// The weave rolls its edits back when the build it started is done.
+			// A failed weave build is rolled back when it is done.
 			buildEvents = applicationObject.Events.BuildEvents;
 			buildEvents.OnBuildProjConfigDone += new _dispBuildEvents_OnBuildProjConfigDoneEventHandler(OnBuildProjConfigDone);
 

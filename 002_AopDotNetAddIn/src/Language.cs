@@ -1,8 +1,6 @@
 namespace AopDotNet
 {
-    /// <summary>
-    /// The languages whose projects the add-in weaves.
-    /// </summary>
+    /// <summary>The languages whose projects the add-in weaves.</summary>
     public enum Language
     {
         CSharp,

@@ -96,9 +96,9 @@ namespace AopDotNetAddIn
 
         public void OnBuildProjConfigDone(string szProject,string ProjectConfig,string Platform,string SolutionConfig,bool Success)
         {
-            // Only a build started by the weave command resets the flag and rolls back, so builds
-            // the user starts alone never undo edits.
-            if (IsWeaving)
+            // Only a failed build started by the weave command is rolled back here, a good one after
+            // its run; builds the user starts alone never undo edits.
+            if (IsWeaving && !Success)
             {
                 IsWeaving = false;
                 // Marking the undo context aborted before closing it discards every edit made
@@ -173,6 +173,14 @@ namespace AopDotNetAddIn
             {
                 MessageBox.Show(e.Message,"AopDotNetAddIn");
             }
+
+            // Edits left in the undo context by a run, an early return or a failure are rolled back.
+            if (IsWeaving)
+            {
+                IsWeaving = false;
+                applicationObject.UndoContext.SetAborted();
+                applicationObject.UndoContext.Close();
+            }
 		}
 
         public void InitCodeGenerator()
@@ -182,8 +190,7 @@ namespace AopDotNetAddIn
             Object obj;
             System.Reflection.MethodInfo meth;
 
-            // Each language is matched by two project kind GUIDs. Any other kind leaves
-            // codeGenerator and curLanguage as they were.
+            // Each language is matched by two project kind GUIDs. Any other kind can't be woven.
             if (curProj.Kind == "{20D4826A-C6FA-45db-90F4-C717570B9F32}" || curProj.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}")
             {//C#
                 CSharpCodeProvider cp = new CSharpCodeProvider();
@@ -224,6 +231,8 @@ namespace AopDotNetAddIn
                                                     "AopDotNet Can't be used with this project");                    
                 }
             }
+            else
+                throw new ArgumentNullException("Code Provider", "AopDotNet Can't be used with this project");
         } 
 
         private void StartWeaving()
@@ -247,8 +256,7 @@ namespace AopDotNetAddIn
             {
                 prjItem = curProj.ProjectItems.Item("aspectDescriptor.xml");
                 // On a missing item the lookup may return null or throw, so both paths give the
-                // same message. The undo context opened above stays open and the flag stays set on
-                // these early returns.
+                // same message; OnWeaveAspects then closes the undo context.
                 if (prjItem == null)
                 {                    
                     MessageBox.Show("aspectDescriptor.xml is not found in the Project","AopDotNetAddIn");                    
@@ -297,9 +305,9 @@ namespace AopDotNetAddIn
              //Build the Project
              applicationObject.Solution.SolutionBuild.BuildProject(configname,curProj.UniqueName,true);
 
-             // Run follows the build at once; the rollback happens when the build-done callback
-             // fires.
-             applicationObject.Solution.SolutionBuild.Run();
+             // Only a good build leaves the flag set: its woven program runs before the rollback.
+             if (IsWeaving)
+                 applicationObject.Solution.SolutionBuild.Run();
 
             
         }
@@ -405,7 +413,7 @@ namespace AopDotNetAddIn
            
             // The reference is added only when a lookup by this name finds nothing, so running the
             // wizard again does not add it twice.
-            VSLangProj.Reference AspectLibRef = VSProj.References.Find("AopDotNetAddIn.Connect");
+            VSLangProj.Reference AspectLibRef = VSProj.References.Find("AspectLib");
 
             if (AspectLibRef == null)
             {

@@ -11,7 +11,7 @@ namespace Shop
 
         public void After()
         {
-            Console.WriteLine("after " + currentJoinPoint.GetCurrentMethod().Name);
+            Console.WriteLine("after " + currentJoinPoint.GetCurrentMethod().Name + " of " + currentJoinPoint.GetCurrentObject());
         }
     }
 }

@@ -15,17 +15,11 @@ namespace Shop
             Console.WriteLine("buying " + item);
         }
 
-        public void Pack(string item)
-        {
-            Console.WriteLine("packing " + item);
-        }
-
         static void Main()
         {
             Shop shop = new Shop();
             shop.GetPrice("tea");
             shop.Buy("tea");
-            shop.Pack("tea");
         }
     }
 }

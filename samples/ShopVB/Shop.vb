@@ -8,14 +8,9 @@ Public Class Shop
         Console.WriteLine("buying " & item)
     End Sub
 
-    Public Sub Pack(item As String)
-        Console.WriteLine("packing " & item)
-    End Sub
-
     Shared Sub Main()
         Dim store As New Shop()
         store.GetPrice("tea")
         store.Buy("tea")
-        store.Pack("tea")
     End Sub
 End Class

@@ -39,11 +39,14 @@ namespace AopDotNet.AspectWeaver
                 CodeVariableReferenceExpression aspect = new CodeVariableReferenceExpression("aspect" + aspectNumber);
                 CodeExpression currentMethod = new CodeMethodInvokeExpression(
                     new CodeTypeReferenceExpression("System.Reflection.MethodBase"), "GetCurrentMethod");
+                // A static function's join point gets no object.
+                CodeExpression currentObject = editingMonitor.IsShared(point.functionId)
+                    ? (CodeExpression)new CodePrimitiveExpression(null) : new CodeThisReferenceExpression();
 
                 CodeStatement[] statements = new CodeStatement[] {
                     new CodeVariableDeclarationStatement(aspectType, aspect.VariableName, new CodeObjectCreateExpression(aspectType)),
                     new CodeAssignStatement(new CodeFieldReferenceExpression(aspect, "currentJoinPoint"),
-                                            new CodeObjectCreateExpression("AspectLib.JoinPoint", currentMethod)),
+                                            new CodeObjectCreateExpression("AspectLib.JoinPoint", currentMethod, currentObject)),
                     new CodeExpressionStatement(new CodeMethodInvokeExpression(aspect, point.adviceMethod)) };
 
                 StringWriter code = new StringWriter();

@@ -6,9 +6,8 @@ using EnvDTE;
 namespace AopDotNet.CodeModelXMLTreeBuilder
 {
     /// <summary>
-    /// Builds an xml tree of the project's namespaces, classes and functions:
-    /// &lt;CodeModel&gt; holding &lt;Namespace name&gt;, &lt;Class name&gt; and &lt;Function name id&gt;,
-    /// where id is the function's number in the EditingMonitor.
+    /// Builds an xml tree: &lt;CodeModel&gt; holding &lt;Namespace name&gt;, &lt;Class name&gt; and
+    /// &lt;Function name id&gt;, id being the function's number in the EditingMonitor.
     /// </summary>
     public class CodeModelBuilder
     {

@@ -18,12 +18,14 @@ namespace AopDotNet.Editor
             functions = new ArrayList();
         }
 
-        /// <summary>
-        /// Keeps the function and returns the number that refers to it.
-        /// </summary>
         public int AddFunction(CodeElement function)
         {
             return functions.Add(function);
+        }
+
+        public bool IsShared(int functionId)
+        {
+            return ((CodeFunction)functions[functionId]).IsShared;
         }
 
         public void InsertAtStart(int functionId, string text)

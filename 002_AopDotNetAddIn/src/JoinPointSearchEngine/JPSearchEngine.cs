@@ -37,9 +37,8 @@ namespace AopDotNet.JoinPointSearchEngine
         }
 
         /// <summary>
-        /// Marks each function whose "Class.Method" name matches an advice's pointcut, where *
-        /// stands for any run of characters. The aspect classes' own functions are never marked,
-        /// so an advice does not call itself.
+        /// A pointcut matches "Class.Method", * for any characters. An aspect class's own functions
+        /// are never marked, so an advice does not call itself.
         /// </summary>
         public void StartSearch(string descriptorFile)
         {
