@@ -106,8 +106,7 @@ namespace AopDotNetAddIn
                 applicationObject.UndoContext.SetAborted();
                 applicationObject.UndoContext.Close();
 
-                if (!Success)            
-                    MessageBox.Show("Error Compiling the weaved code","AopDotNetAddIn");
+                MessageBox.Show("Error Compiling the weaved code","AopDotNetAddIn");
             }
         }
 
