@@ -16,6 +16,8 @@ using AopDotNet.CodeModelXMLTreeBuilder;
 using AopDotNet.JoinPointSearchEngine;
 using AopDotNet.AspectWeaver;
 using System.Collections;
+using VSLangProj;
+using VSLangProj2;
 
 namespace AopDotNetAddIn
 {
@@ -190,19 +192,19 @@ namespace AopDotNetAddIn
             System.Reflection.MethodInfo meth;
 
             // Each language is matched by two project kind GUIDs. Any other kind can't be woven.
-            if (curProj.Kind == "{20D4826A-C6FA-45db-90F4-C717570B9F32}" || curProj.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}")
+            if (curProj.Kind == PrjKind2.prjKindSDECSharpProject || curProj.Kind == PrjKind.prjKindCSharpProject)
             {//C#
                 CSharpCodeProvider cp = new CSharpCodeProvider();
                 codeGenerator = cp.CreateGenerator();
                 curLanguage = AopDotNet.Language.CSharp;
             }
-            else if (curProj.Kind == "{CB4CE8C6-1BDB-4dc7-A4D3-65A1999772F8}" || curProj.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
+            else if (curProj.Kind == PrjKind2.prjKindSDEVBProject || curProj.Kind == PrjKind.prjKindVBProject)
             {//VB
                 VBCodeProvider vbp = new VBCodeProvider();
                 codeGenerator = vbp.CreateGenerator();
                 curLanguage = AopDotNet.Language.VB;
             }
-            else if (curProj.Kind == "{E6FDF86B-F3D1-11D4-8576-0002A516ECE8}")
+            else if (curProj.Kind == PrjKind2.prjKindVJSharpProject)
             {//VJ#
                 try
                 {//need the full name of the Assemply
@@ -353,21 +355,21 @@ namespace AopDotNetAddIn
             // any other kind, aspectFile stays null, and the Open call further down throws.
             switch (project.Kind)
             {
-                case("{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}"):
+                case(PrjKind.prjKindCSharpProject):
                     //C#
                     tempPath = tempPath + "\\LocalProjectItems\\templates\\";
                     aspectFile = project.ProjectItems.AddFromTemplate(tempPath + "aspecttemplate.cs",
                                                     (string)contextParams[4]+".cs");
                     break;
 
-                case("{F184B08F-C81C-45F6-A57F-5ABD9991F28F}"):
+                case(PrjKind.prjKindVBProject):
                     //VB
                     tempPath = tempPath + "\\Local Project Items\\templates\\";
                     aspectFile = project.ProjectItems.AddFromTemplate(tempPath + "aspecttemplate.vb",
                                                     (string)contextParams[4]+".vb");
                     break;
 
-                case("{E6FDF86B-F3D1-11D4-8576-0002A516ECE8}"):
+                case(PrjKind2.prjKindVJSharpProject):
                     //VJ#
                     tempPath = tempPath + "\\localprojectitems\\templates\\";
                     aspectFile = project.ProjectItems.AddFromTemplate(tempPath + "aspecttemplate.jsl",
@@ -395,16 +397,16 @@ namespace AopDotNetAddIn
                     "aspectDescriptor.xml");
             }
 
-            // The file is opened in a text view so that its TextDocument can be edited in place.
-            aspectWin  = aspectFile.Open("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}");            
+            // The file is opened in a code view so that its TextDocument can be edited in place.
+            aspectWin  = aspectFile.Open(Constants.vsViewKindCode);            
 
             TextDocument doc = (TextDocument)aspectWin.Document.Object("TextDocument");
             // The placeholders are replaced in the open document, not in the template, so the new
             // file gets the chosen class name and the project's default namespace.
-            doc.ReplacePattern("%CLASS%", (string)contextParams[4], 0, ref aspectPrts);            
+            doc.ReplacePattern("%CLASS%", (string)contextParams[4], (int)vsFindOptions.vsFindOptionsNone, ref aspectPrts);            
             string prjNamespace = project.Properties.Item("DefaultNamespace").Value.ToString();
-            doc.ReplacePattern("%NAMESPACE%", prjNamespace, 0, ref aspectPrts);
-            aspectFile.Open("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}").Visible = true;
+            doc.ReplacePattern("%NAMESPACE%", prjNamespace, (int)vsFindOptions.vsFindOptionsNone, ref aspectPrts);
+            aspectFile.Open(Constants.vsViewKindCode).Visible = true;
 
 
 
