@@ -62,7 +62,7 @@ namespace AopDotNetAddIn
 				{
 					// The weave command is always reported enabled; other commands leave status
 					// unchanged.
-					status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+					status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 				}
 			}
 		}
@@ -194,14 +194,12 @@ namespace AopDotNetAddIn
             // Each language is matched by two project kind GUIDs. Any other kind can't be woven.
             if (curProj.Kind == PrjKind2.prjKindSDECSharpProject || curProj.Kind == PrjKind.prjKindCSharpProject)
             {//C#
-                CSharpCodeProvider cp = new CSharpCodeProvider();
-                codeGenerator = cp.CreateGenerator();
+                codeGenerator = new CSharpCodeProvider().CreateGenerator();
                 curLanguage = AopDotNet.Language.CSharp;
             }
             else if (curProj.Kind == PrjKind2.prjKindSDEVBProject || curProj.Kind == PrjKind.prjKindVBProject)
             {//VB
-                VBCodeProvider vbp = new VBCodeProvider();
-                codeGenerator = vbp.CreateGenerator();
+                codeGenerator = new VBCodeProvider().CreateGenerator();
                 curLanguage = AopDotNet.Language.VB;
             }
             else if (curProj.Kind == PrjKind2.prjKindVJSharpProject)
@@ -281,8 +279,7 @@ namespace AopDotNetAddIn
             XmlCodeModel = new CodeModelBuilder(codeGenerator,editingMonitor);
 
             //Building the model
-            EnvDTE.CodeElements codeElements = curProj.CodeModel.CodeElements;           
-                        XmlCodeModel.BuildTreeFromCodeElements(codeElements);
+            XmlCodeModel.BuildTreeFromCodeElements(curProj.CodeModel.CodeElements);
 
 
             /********************* Join point Search Engine **************************/
@@ -300,8 +297,7 @@ namespace AopDotNetAddIn
              theWeaver.Weave(XmlCodeModel, theSearchEngine.markedEditPoints);
 
              
-             EnvDTE.Configuration solConfig = curProj.ConfigurationManager.ActiveConfiguration;
-             string configname = solConfig.ConfigurationName;
+             string configname = curProj.ConfigurationManager.ActiveConfiguration.ConfigurationName;
              
              //Build the Project
              applicationObject.Solution.SolutionBuild.BuildProject(configname,curProj.UniqueName,true);
@@ -343,7 +339,7 @@ namespace AopDotNetAddIn
             {
                 Project p = (Project)en.Current;
                 if(p.Name == ProjectName)
-                    project = (Project)en.Current;
+                    project = p;
             }
             
             TextRanges aspectPrts = null;
