@@ -11,13 +11,11 @@ namespace AopHost
 {
     class FolderProject
     {
-        public const string VBKind = "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}";
-
         // The source file pattern, project kind and template folder of each language; C# when no other fits.
         static readonly string[][] languages = {
-            new[] { "*.vb", VBKind, "VB" },
-            new[] { "*.jsl", "{E6FDF86B-F3D1-11D4-8576-0002A516ECE8}", "VJSharp" },
-            new[] { "*.cs", "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", "CSharp" } };
+            new[] { "*.vb", VSLangProj.PrjKind.prjKindVBProject, "VB" },
+            new[] { "*.jsl", VSLangProj2.PrjKind2.prjKindVJSharpProject, "VJSharp" },
+            new[] { "*.cs", VSLangProj.PrjKind.prjKindCSharpProject, "CSharp" } };
 
         public readonly string Dir;
 
@@ -53,7 +51,7 @@ namespace AopHost
         public SyntaxTree Parse(string file)
         {
             string text = File.ReadAllText(file);
-            return Kind == VBKind ? VisualBasicSyntaxTree.ParseText(text, path: file) : CSharpSyntaxTree.ParseText(text, path: file);
+            return Kind == VSLangProj.PrjKind.prjKindVBProject ? VisualBasicSyntaxTree.ParseText(text, path: file) : CSharpSyntaxTree.ParseText(text, path: file);
         }
 
         public object CodeElements => Sources().SelectMany(file => CodeElement.Read(Parse(file).GetRoot(), new SourceFile(file))).ToList();

@@ -75,7 +75,7 @@ namespace AopHost
         // OnBuildProjConfigDone.
         public void BuildProject(string configuration, string uniqueName, bool waitForBuild)
         {
-            bool vb = Project.Kind == FolderProject.VBKind;
+            bool vb = Project.Kind == VSLangProj.PrjKind.prjKindVBProject;
             IEnumerable<SyntaxTree> sources = Project.Sources().Select(Project.Parse);
             IEnumerable<MetadataReference> references =
                 new[] { typeof(object), typeof(Uri), typeof(Enumerable), typeof(Microsoft.VisualBasic.Constants) }
